@@ -484,6 +484,10 @@ public class MyDictionary
                 }
             }
         }
+        foreach (var kv in dictUnsortByKey)
+        {
+            sortedTable.Add(kv.Key, kv.Value);
+        }
     }
 
     public string PrintEntireDictionary()
