@@ -1027,11 +1027,12 @@ public class MainManager
                 }
 
                 //Increment to next location (dialogue end + 1)
-                if (specialPointerDetection && pointersMasterNoOrder.ContainsKey(kvp.Key) && pointersMasterNoOrder[kvp.Key].ContainsKey((kvp2.Key.Item1, entryWithinIndex)))
+                if (specialPointerDetection && pointerGrouping == Enums.PointerGrouping.Single && pointersMasterNoOrder.ContainsKey(kvp.Key) && pointersMasterNoOrder[kvp.Key].ContainsKey((kvp2.Key.Item1, entryWithinIndex)))
                 {
-                    // For Single groupings, the next entry's start is overwritten with this
-                    // entry's start plus the bytes just read. This relies on the sorted keys
-                    // visiting entries in ascending order.
+                    // For the Single grouping, the next entry's start is overwritten with this
+                    // entry's start plus the bytes just read; SingleEntryFixedSize entries keep
+                    // their step of FixedSize. This relies on the sorted keys visiting entries in
+                    // ascending order.
                     var t = (kvp2.Key.Item1, entryWithinIndex + 1);
                     if (pointersMasterNoOrder[kvp.Key].ContainsKey(t))
                     {
