@@ -2,6 +2,9 @@ using System;
 using Xunit;
 using static Enums;
 
+/// <summary>
+/// Each pointer format made from an address and read back.
+/// </summary>
 public class PointerFormatTests
 {
     private readonly PointerManager pm = new PointerManager();
@@ -98,6 +101,9 @@ public class PointerFormatTests
     }
 }
 
+/// <summary>
+/// The SNES address conversions, both ways.
+/// </summary>
 public class SnesAddressTests
 {
     private delegate int Conversion(int address, out bool isValid);
