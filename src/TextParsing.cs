@@ -69,7 +69,7 @@ public class TextParsing
                 throw new Exception($"Table: {name}; the control code at {MyMath.DecToHex(start, Prefix.X, 2)} runs past the end of the data.");
             }
 
-            var unitBytes = source.Skip((int)start).Take((int)(i - start)).ToList();
+            byte[] unitBytes = source[(int)start..(int)i];
             dialogueBytes.AddRange(unitBytes);
             if (stopAtDelimiter && pointer.RenderFormat.Delimiter.Contains(unit))
             {
@@ -95,7 +95,7 @@ public class TextParsing
         {
             throw new Exception($"The entry at {MyMath.DecToHex(entry.MasterPointerAddresses, Prefix.X, 2)} of length {MyMath.DecToHex(entry.MasterLength, Prefix.X, 2)} runs past the end of the data.");
         }
-        var bytes = source.Skip((int)entry.MasterPointerAddresses).Take((int)entry.MasterLength).ToList();
+        var bytes = source[(int)entry.MasterPointerAddresses..(int)(entry.MasterPointerAddresses + entry.MasterLength)].ToList();
         BlankOut(data, entry.MasterPointerAddresses, bytes.Count);
         return bytes;
     }
@@ -196,9 +196,9 @@ public class TextParsing
                 {
                     bytes.AddRange(MyMath.HexToBytes(part.Substring(1, part.Length - 2)));
                 }
-                else if (text[i] == '(' && Chara.DictControlcode.Any(c => c.Value.StringRepresentation == part))
+                else if (text[i] == '(' && Chara.DictControlcode.FirstOrDefault(c => c.Value.StringRepresentation == part).Key is byte[] codeKey)
                 {
-                    bytes.AddRange(Chara.DictControlcode.First(c => c.Value.StringRepresentation == part).Key);
+                    bytes.AddRange(codeKey);
                 }
                 else
                 {
