@@ -42,6 +42,32 @@ public class JobTests
         Assert.Equal(new byte[] { 0x20, 0x00, 0x29, 0x00, 0x2F, 0x00, 0x31, 0x00 }, rom.Skip(0x10).Take(8));
         Assert.Equal(File.ReadAllBytes(Path.Combine(folder, "rom.bin")), File.ReadAllBytes(Path.Combine(TestProject.Example, "rom.bin")));
     }
+
+    // A Write entry that reads with the dictionary but writes with the CHR table alone: "the" is
+    // written as its three letters, not as the dictionary entry 80.
+    [Fact]
+    public void WriteEncodesWithTheWriteEntry()
+    {
+        string folder = TestProject.Copy();
+        new MainManager(folder).DumpScript();
+        TestProject.SetNewTexts(folder, "Dialogue", "the[END]", "A[END]", "B[END]", "C[END]");
+        string path = Path.Combine(folder, "Settings.json");
+        JObject settings = JObject.Parse(File.ReadAllText(path));
+        settings["Pointers"]["Write"]["Dialogue"] = TestProject.Dialogue(settings).DeepClone();
+        settings["Pointers"]["Write"]["Dialogue"]["RenderFormat"]["DictionaryInteractions"] = new JArray("CHR");
+        File.WriteAllText(path, settings.ToString());
+        new MainManager(folder).WriteScriptToROM();
+
+        Assert.Equal(new byte[] { 0x2E, 0x22, 0x1F, 0xFF }, File.ReadAllBytes(Path.Combine(folder, "rom_new.bin")).Skip(0x20).Take(4));
+    }
+
+    [Fact]
+    public void DumpWritesAScriptNamedWithoutAFolder()
+    {
+        string folder = TestProject.Copy(s => s["Scripts"]["ScriptPath"] = "script.json");
+        new MainManager(folder).DumpScript();
+        Assert.Contains("Good night.[END]", File.ReadAllText(Path.Combine(folder, "script.json")));
+    }
 }
 
 /// <summary>
@@ -73,6 +99,14 @@ public class SettingTests
         Assert.Equal(2, Setting.settings.Pointers.Write["Dialogue"].PointerFormat[0].EntryNumber);
         Assert.Equal("New", Setting.settings.Pointers.Write["Dialogue"].PointerFormat[0].File);
         Assert.Equal("New", Setting.settings.Pointers.Write["Dialogue"].RenderFormat.File);
+    }
+
+    [Fact]
+    public void WithoutWritePointersWriteTakesTheReadOnes()
+    {
+        string folder = TestProject.Copy(s => ((JObject)s["Pointers"]).Remove("Write"));
+        new MainManager(folder);
+        Assert.Equal("Original", Setting.settings.Pointers.Write["Dialogue"].PointerFormat[0].File);
     }
 
     [Fact]

@@ -55,6 +55,19 @@ public class MyDictionaryTests
         Assert.Contains("enough entries", e.Message);
     }
 
+    // Without a dictionary file the CHR table is the dictionary, so 80 is no longer "the".
+    [Fact]
+    public void LoadingWithoutADictionaryFileDropsTheEarlierOne()
+    {
+        string folder = TestProject.Copy();
+        var chara = new MyDictionary();
+        var tables = new[] { Enums.DictionaryTables.Dictionary, Enums.DictionaryTables.CHR };
+        chara.LoadTableFiles(true, Path.Combine(folder, "Font"), Path.Combine(folder, "Dict"), false);
+        Assert.Equal("the", chara.GetDictionaryAsString(new byte[] { 0x80 }, tables, out _));
+        chara.LoadTableFiles(true, Path.Combine(folder, "Font"), null, false);
+        Assert.Equal("{80}", chara.GetDictionaryAsString(new byte[] { 0x80 }, tables, out _));
+    }
+
     [Fact]
     public void GenerateFilenamePrefersThePlainTable()
     {

@@ -31,13 +31,13 @@ public class MainManager
 
         // Settings are read again so that edits made since construction are used.
         Setting.ReadSettingsFile(settingsFilePath);
-        var s = JsonConvert.DeserializeObject<ScriptIndexTable>(new StreamReader(Setting.settings.Scripts.ScriptPath).ReadToEnd());
+        var s = JsonConvert.DeserializeObject<ScriptIndexTable>(File.ReadAllText(Setting.settings.Scripts.ScriptPath));
 
         if (Global.Verbose) {  Console.WriteLine("Compressing text data."); }
         var compressIndexTable = Stopwatch.StartNew();
         var widthCalc = new WidthCalc();
 
-        int totalByes = 0, totalChars = 0, freeSpace = 0;
+        int totalByes = 0, totalChars = 0;
         string currentCHRFile = "";
 
         // This first pass creates a slot for every entry of every table before any encoding. A
@@ -164,13 +164,13 @@ public class MainManager
                             case Enums.RenderType.Dictionary:
                             case Enums.RenderType.NoDictionaryMetalSladerNameCard:
                             case Enums.RenderType.KaettekitaMarioBrothersNagatanienWorldIntermission:
-                                scriptHex = textParsingManager.ConvertScriptToHexWithDictionary(textToEncode, entry.Key, Setting.settings.Pointers.Read[indIt.Key], pointerTable.Key);
+                                scriptHex = textParsingManager.ConvertScriptToHexWithDictionary(textToEncode, entry.Key, Setting.settings.Pointers.Write[indIt.Key], pointerTable.Key);
                                 break;
                             case Enums.RenderType.MarioPicrossSNES:
-                                scriptHex = textParsingManager.ConvertScriptToHexMarioPicrossSNES(textToEncode, entry.Key, Setting.settings.Pointers.Read[indIt.Key], pointerTable.Key);
+                                scriptHex = textParsingManager.ConvertScriptToHexMarioPicrossSNES(textToEncode, entry.Key, Setting.settings.Pointers.Write[indIt.Key], pointerTable.Key);
                                 break;
                             case Enums.RenderType.TensaiBakabon:
-                                scriptHex = textParsingManager.ConvertScriptToHexTensaiBakabon(textToEncode, entry.Key, Setting.settings.Pointers.Read[indIt.Key], pointerTable.Key);
+                                scriptHex = textParsingManager.ConvertScriptToHexTensaiBakabon(textToEncode, entry.Key, Setting.settings.Pointers.Write[indIt.Key], pointerTable.Key);
                                 break;
                             default:
                                 throw new Exception($"Invalid render type: {Setting.settings.Pointers.Write[indIt.Key].RenderFormat.RenderType}");
@@ -360,7 +360,7 @@ public class MainManager
                         if ((!storeOutOfOrderToSaveSpace && Global.Verbose) || (storeOutOfOrderToSaveSpace && Global.Debug))
                         {
                             Console.WriteLine($"Writable region name: {writbaleAddressRangeIndex}");
-                            Console.WriteLine("Free space in region: " + MyMath.DecToHex(freeSpace += srcArray.Length, Prefix.X, 2));
+                            Console.WriteLine("Free space in region: " + MyMath.DecToHex(freeSpaceInCurrentFile + scriptLength, Prefix.X, 2));
                         }
 
                         //Move to the next region
@@ -1174,9 +1174,9 @@ public class MainManager
             Console.WriteLine($"Dumped script text in: {dumpIndexTable.ElapsedMilliseconds / 1000} second(s).");
         }
 
-        if (!Directory.Exists(Path.GetDirectoryName(Setting.settings.Scripts.ScriptPath)))
+        if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(Setting.settings.Scripts.ScriptPath))))
         {
-            throw new Exception("Path for script doesn't exist: " + Path.GetFullPath(Path.GetDirectoryName(Setting.settings.Scripts.ScriptPath)));
+            throw new Exception("Path for script doesn't exist: " + Path.GetDirectoryName(Path.GetFullPath(Setting.settings.Scripts.ScriptPath)));
         }
 
         File.WriteAllText(Setting.settings.Scripts.ScriptPath, JsonConvert.SerializeObject(indexTable, Formatting.Indented));

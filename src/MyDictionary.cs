@@ -99,12 +99,9 @@ public class MyDictionary
         // The resolved path, not the bare name, becomes the cache key, so "X" and "X - New" load
         // separately.
         this.CurrentCHR = GenerateFilename(ReadOriginal, CHRFile);
-        // With no dictionary file, CurrentDictionary keeps its earlier value from a previous call.
-        if (!String.IsNullOrEmpty(DictionaryFile))
-        {
-            this.CurrentDictionary = GenerateFilename(ReadOriginal, DictionaryFile);
-            
-        }
+        // With no dictionary file, CurrentDictionary is null and the CHR file is read as the
+        // dictionary.
+        this.CurrentDictionary = String.IsNullOrEmpty(DictionaryFile) ? null : GenerateFilename(ReadOriginal, DictionaryFile);
 
         // Load CHR data
         if (!CHRs.ContainsKey(CurrentCHR))
@@ -361,7 +358,7 @@ public class MyDictionary
         CHRByKey = new SortedDictionary<byte[], string>(new ByteComparer());
         CHRByValue = new SortedDictionary<string, byte[]>();
         BiggestKeyLength = 0;
-        using (FileStream fs = File.Open(CHRPath, FileMode.Open))
+        using (FileStream fs = File.Open(CHRPath, FileMode.Open, FileAccess.Read))
         {
             using (StreamReader s = new StreamReader(fs, System.Text.Encoding.UTF8))
             {
@@ -371,6 +368,11 @@ public class MyDictionary
                     if (Global.Debug)
                     {
                         Console.WriteLine(item);
+                    }
+                    // A line without the separator, such as a comment, holds no entry.
+                    if (!item.Contains(Constants.SEPERATOR))
+                    {
+                        continue;
                     }
                     byte[] key = GetHexValueFromFileLine(item);
                     string value = GetstringFromFileLine(item);
@@ -424,7 +426,7 @@ public class MyDictionary
             throw new FileNotFoundException("The table file doesn't exist in the path: " + filename);
         }
 
-        dictUnsortByKey = new Dictionary<byte[], byte[]>();
+        dictUnsortByKey = new Dictionary<byte[], byte[]>(new ByteComparer());
         sortedTable = new SortedDictionary<byte[], byte[]>(new ByteComparer());
         using (StreamReader s = new StreamReader(filename, System.Text.Encoding.UTF8, true))
         {

@@ -49,13 +49,25 @@ public static class MyMath
 }
 
 /// <summary>
-/// Orders byte arrays by content, so they can key sorted tables.
+/// Orders and matches byte arrays by content, so they can key sorted and hashed tables.
 /// </summary>
-public class ByteComparer : IComparer<byte[]>
+public class ByteComparer : IComparer<byte[]>, IEqualityComparer<byte[]>
 {
     public int Compare(byte[] x, byte[] y)
     {
         return ((ReadOnlySpan<byte>)x).SequenceCompareTo(y);
+    }
+
+    public bool Equals(byte[] x, byte[] y)
+    {
+        return ((ReadOnlySpan<byte>)x).SequenceEqual(y);
+    }
+
+    public int GetHashCode(byte[] bytes)
+    {
+        var hash = new HashCode();
+        hash.AddBytes(bytes);
+        return hash.ToHashCode();
     }
 }
 

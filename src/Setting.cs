@@ -12,8 +12,7 @@ public static class Setting
     public static Root settings;
     public static void ReadSettingsFile(string settingsFilePath)
     {
-        // The stream is never disposed, so the file stays open until it is finalized.
-        settings = JsonConvert.DeserializeObject<Root>(new StreamReader(settingsFilePath).ReadToEnd());
+        settings = JsonConvert.DeserializeObject<Root>(File.ReadAllText(settingsFilePath));
         // Only settings format version 2 is accepted; any other value throws without a message.
         if (settings.SpiroVersion != 2)
         {
@@ -72,7 +71,7 @@ public static class Setting
     {
         if (pw == null)
         {
-            coll = null;
+            coll = new Dictionary<string, PointerReadWrite>();
             return;
         }
         coll = new Dictionary<string, PointerReadWrite>();

@@ -40,7 +40,7 @@ class WidthCalc
             throw new Exception("File doesn't exist: " + Filename);
         }
 
-        using (FileStream Source = File.Open(Filename, FileMode.Open))
+        using (FileStream Source = File.Open(Filename, FileMode.Open, FileAccess.Read))
         using (StreamReader sr = new StreamReader(Source, Encoding.UTF8))
         {
             string[] split = sr.ReadToEnd().Split(Constants.txt_newline.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -66,7 +66,7 @@ class WidthCalc
         // Filled only by AddDictionaryEntryLength.
         ControlCodeLengthlookup = new SortedDictionary<byte[], int>(new ByteComparer());
 
-        using (FileStream fileStream = File.Open(Filename, FileMode.Open))
+        using (FileStream fileStream = File.Open(Filename, FileMode.Open, FileAccess.Read))
         using (StreamReader sr = new StreamReader(fileStream, Encoding.UTF8))
         {
             string[] split = sr.ReadToEnd().Split(Constants.txt_newline.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
