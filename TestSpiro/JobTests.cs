@@ -48,14 +48,14 @@ public class JobTests
     [Fact]
     public void WriteEncodesWithTheWriteEntry()
     {
-        string folder = TestProject.Copy();
+        string folder = TestProject.Copy(s =>
+        {
+            var write = TestProject.Dialogue(s).DeepClone();
+            write["RenderFormat"]["DictionaryInteractions"] = new JArray("CHR");
+            s["Pointers"]["Write"]["Dialogue"] = write;
+        });
         new MainManager(folder).DumpScript();
         TestProject.SetNewTexts(folder, "Dialogue", "the[END]", "A[END]", "B[END]", "C[END]");
-        string path = Path.Combine(folder, "Settings.json");
-        JObject settings = JObject.Parse(File.ReadAllText(path));
-        settings["Pointers"]["Write"]["Dialogue"] = TestProject.Dialogue(settings).DeepClone();
-        settings["Pointers"]["Write"]["Dialogue"]["RenderFormat"]["DictionaryInteractions"] = new JArray("CHR");
-        File.WriteAllText(path, settings.ToString());
         new MainManager(folder).WriteScriptToROM();
 
         Assert.Equal(new byte[] { 0x2E, 0x22, 0x1F, 0xFF }, File.ReadAllBytes(Path.Combine(folder, "rom_new.bin")).Skip(0x20).Take(4));
