@@ -37,7 +37,7 @@ public class MainManager
         var compressIndexTable = Stopwatch.StartNew();
         var widthCalc = new WidthCalc();
 
-        int totalByes = 0, totalChars = 0;
+        int totalBytes = 0, totalChars = 0;
         string currentCHRFile = "";
 
         // This first pass creates a slot for every entry of every table before any encoding. A
@@ -189,7 +189,7 @@ public class MainManager
 
                         }
 
-                        totalByes += scriptHex.Count;
+                        totalBytes += scriptHex.Count;
                         totalChars += entry.Value.Text[Enums.ScriptTypes.New][0].Length;
                         if (isDictionary)
                         {
@@ -207,7 +207,7 @@ public class MainManager
         {
             // Integer division shows whole seconds only, so runs under one second print 0.
             Console.WriteLine($"Compressed text to bytes in: {compressIndexTable.ElapsedMilliseconds / 1000} second(s).");
-            Console.WriteLine("Compressed script size: " + MyMath.DecToHex(totalByes, Prefix.X, 2) + " bytes.");
+            Console.WriteLine("Compressed script size: " + MyMath.DecToHex(totalBytes, Prefix.X, 2) + " bytes.");
             Console.WriteLine("Uncompressed script size: " + MyMath.DecToHex(totalChars, Prefix.X, 2) + " characters.");
 
         }
@@ -246,25 +246,25 @@ public class MainManager
             // the same kind of pointer data.
             var dataType = Enums.E_DataType.NoDataTpye; //Will be set to an integer for metal slader only. Do not remove.
 
-            int writbaleAddressRangeIndex = 0;
+            int writeableAddressRangeIndex = 0;
 
-            foreach (var entryUwner in writeRegion.EntryOwners)
+            foreach (var entryOwner in writeRegion.EntryOwners)
             {
-                if (!Setting.settings.Pointers.Write.ContainsKey(entryUwner))
+                if (!Setting.settings.Pointers.Write.ContainsKey(entryOwner))
                 {
-                    throw new Exception("Invalid WriteRegion entry owner: " + entryUwner);
+                    throw new Exception("Invalid WriteRegion entry owner: " + entryOwner);
                 }
 
                 //lineKvpStack represents each entry in decending order by their length.
                 Stack<KeyValuePair<(long pointerTableOffset, int pointerTableEntry), byte[]>> lineKvpStack = new Stack<KeyValuePair<(long pointerTableOffset, int pointerTableEntry), byte[]>>();
-                bool storeOutOfOrderToSaveSpace = Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].StoreOutOfOrderToSaveSpace;
+                bool storeOutOfOrderToSaveSpace = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].StoreOutOfOrderToSaveSpace;
 
-                if (!scriptDataStructure.IndexTables.ContainsKey(entryUwner))
+                if (!scriptDataStructure.IndexTables.ContainsKey(entryOwner))
                 {
-                    throw new Exception("The translated script doesn't contain the entry owner \"" + entryUwner + "\"");
+                    throw new Exception("The translated script doesn't contain the entry owner \"" + entryOwner + "\"");
                 }
 
-                Console.WriteLine("Writing entry owner: " + entryUwner + ".");
+                Console.WriteLine("Writing entry owner: " + entryOwner + ".");
                 if (storeOutOfOrderToSaveSpace)
                 {
                     if (Global.Debug)
@@ -276,7 +276,7 @@ public class MainManager
                     SortedList<int, KeyValuePair<(long pointerTableOffset, int pointerTableEntry), byte[]>> sameSizeLines =
                         new SortedList<int, KeyValuePair<(long pointerTableOffset, int pointerTableEntry), byte[]>>(new DuplicateKeyComparer<int>());
 
-                    foreach (var entry in scriptDataStructure.IndexTables[entryUwner].Entries)
+                    foreach (var entry in scriptDataStructure.IndexTables[entryOwner].Entries)
                     {
                         sameSizeLines.Add(entry.Value.ScriptData.Length, new KeyValuePair<(long pointerTableOffset, int pointerTableEntry), byte[]>((entry.Key.Item1, (int)entry.Key.Item2),
                             entry.Value.ScriptData));
@@ -291,7 +291,7 @@ public class MainManager
                 {
                     // The entries are reversed before pushing so that popping the stack returns
                     // them in their original order.
-                    var entriesInReverse = scriptDataStructure.IndexTables[entryUwner].Entries.ToList();
+                    var entriesInReverse = scriptDataStructure.IndexTables[entryOwner].Entries.ToList();
                     entriesInReverse.Reverse();
                     foreach (var entry in entriesInReverse)
                     {
@@ -307,12 +307,12 @@ public class MainManager
                     var scriptHEX = currentLine.Value;
 
                     //Because of how these pointers are generated, it's more efficient to check here than later
-                    if (entryNo >= pointerArrangedData[entryUwner][pointerTableOffset].Length)
+                    if (entryNo >= pointerArrangedData[entryOwner][pointerTableOffset].Length)
                     {
                         throw new IndexOutOfRangeException(
                             $"Line key {entryNo} out of range. " +
-                            $"Must be less than {pointerArrangedData[entryUwner][pointerTableOffset].Length}. " +
-                            $"Entry owner: {entryUwner}; Address: {MyMath.DecToHex(pointerTableOffset, Prefix.X, 2)}");
+                            $"Must be less than {pointerArrangedData[entryOwner][pointerTableOffset].Length}. " +
+                            $"Entry owner: {entryOwner}; Address: {MyMath.DecToHex(pointerTableOffset, Prefix.X, 2)}");
                     }
 
                     if (Global.Debug)
@@ -328,7 +328,7 @@ public class MainManager
                         // In space-saving mode every entry starts again from the first range, so a
                         // small entry can fill a gap left in an earlier range. In simple mode the
                         // index only moves forward, so entries stay in order across ranges.
-                        writbaleAddressRangeIndex = 0;
+                        writeableAddressRangeIndex = 0;
                     }
 
                     int scriptLength;
@@ -340,7 +340,7 @@ public class MainManager
                         scriptLength = srcArray == null
                             ? 0
                             : srcArray.Length;
-                        writeableRange = writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex];
+                        writeableRange = writeRegion.WriteableAddressRanges[writeableAddressRangeIndex];
                         if (!entryArrangedData.ContainsKey(writeableRange))
                         {
                             throw new Exception("Invalid WriteableAddressRange: " + writeableRange);
@@ -349,7 +349,7 @@ public class MainManager
                         entryDataCountForCurrentFile = entryArrangedData[writeableRange].Count;
                         // Free space is the range size minus what is already placed and this
                         // entry. A negative value sends the entry to the next range.
-                        long freeSpaceInCurrentFile = Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex]].Size -
+                        long freeSpaceInCurrentFile = Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writeableAddressRangeIndex]].Size -
                                                       scriptLength - entryDataCountForCurrentFile;
 
                         if (freeSpaceInCurrentFile >= 0)
@@ -359,16 +359,16 @@ public class MainManager
 
                         if ((!storeOutOfOrderToSaveSpace && Global.Verbose) || (storeOutOfOrderToSaveSpace && Global.Debug))
                         {
-                            Console.WriteLine($"Writable region name: {writbaleAddressRangeIndex}");
+                            Console.WriteLine($"Writable region name: {writeableAddressRangeIndex}");
                             Console.WriteLine("Free space in region: " + MyMath.DecToHex(freeSpaceInCurrentFile + scriptLength, Prefix.X, 2));
                         }
 
                         //Move to the next region
-                        if (++writbaleAddressRangeIndex >= writeRegion.WriteableAddressRanges.Length)
+                        if (++writeableAddressRangeIndex >= writeRegion.WriteableAddressRanges.Length)
                         {
                             //We've overflown
-                            available = Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex - 1]].Size -
-                                        entryArrangedData[writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex - 1]].Count;
+                            available = Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writeableAddressRangeIndex - 1]].Size -
+                                        entryArrangedData[writeRegion.WriteableAddressRanges[writeableAddressRangeIndex - 1]].Count;
 
                             // The count includes the current line, which was already popped from
                             // the stack.
@@ -382,10 +382,10 @@ public class MainManager
                                 lengthOfUninserted += lineKvpStack.Pop().Value.Length;
                             }
                             throw new Exception($"Not enough space.\n" +
-                                                $"Entry owner name:        {entryUwner}\n" +
-                                                $"Line number:             {entryNo}/{scriptDataStructure.IndexTables[entryUwner].Entries.Count - 1}\n" +
+                                                $"Entry owner name:        {entryOwner}\n" +
+                                                $"Line number:             {entryNo}/{scriptDataStructure.IndexTables[entryOwner].Entries.Count - 1}\n" +
                                                 $"Lines left:              {linesLeft}\n" +
-                                                $"Write subregion Size:    0x{Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex - 1]].Size:X4} bytes\n" +
+                                                $"Write subregion Size:    0x{Setting.settings.Write.WriteableRange[writeRegion.WriteableAddressRanges[writeableAddressRangeIndex - 1]].Size:X4} bytes\n" +
                                                 $"Size of uninserted data: 0x{lengthOfUninserted:X4} bytes\n" +
                                                 $"Free space in region:    0x{available:X4} bytes\n" +
                                                 $"Space overflow:          0x{lengthOfUninserted - available:X4} bytes\n");
@@ -395,16 +395,16 @@ public class MainManager
                         {
                             continue;
                         }
-                        Console.WriteLine($"Write region: {writbaleAddressRangeIndex}");
+                        Console.WriteLine($"Write region: {writeableAddressRangeIndex}");
                     }
 
-                    var writableAddressRangeString = writeRegion.WriteableAddressRanges[writbaleAddressRangeIndex];
+                    var writableAddressRangeString = writeRegion.WriteableAddressRanges[writeableAddressRangeIndex];
 
                     long pcAddress;
                     // An entry marked SamePointerAs gets no bytes of its own and reuses the
                     // pointer of the entry it names. That entry must already be placed by this
                     // point, or the copied slot is null and the check below throws.
-                    if (scriptDataStructure.IndexTables[entryUwner].Entries[(pointerTableOffset, entryNo)].SamePointerAs == null) //Don't write the same thing twice. We'll just point to the old one
+                    if (scriptDataStructure.IndexTables[entryOwner].Entries[(pointerTableOffset, entryNo)].SamePointerAs == null) //Don't write the same thing twice. We'll just point to the old one
                     {
                         // The next free byte in the range is its start address plus the bytes
                         // already placed there. For example, a range starting at 0x20000 that
@@ -414,7 +414,7 @@ public class MainManager
                         byte[] pointerHex = null;
                         bool isValid = true;
                         long snesAddress;
-                        switch (Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].AddressConversion)
+                        switch (Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].AddressConversion)
                         {
                             case Enums.AddressConversion.None:
                                 snesAddress = pcAddress;
@@ -442,7 +442,7 @@ public class MainManager
                             throw new Exception($"Address conversion failed. Not a valid PC address: 0x{pcAddress:X8}");
                         }
 
-                        var pcDifference = Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PcDifference;
+                        var pcDifference = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PcDifference;
                         if (snesAddress - pcDifference < 0)
                         {
                             throw new Exception($"Address negative after subtraction. {snesAddress} - {pcDifference} = {snesAddress + pcDifference}");
@@ -452,16 +452,16 @@ public class MainManager
                         // configured value therefore round-trips an address.
                         snesAddress -= pcDifference;
 
-                        switch (Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerType)
+                        switch (Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType)
                         {
                             case Enums.PointerType.LittleEndian:
-                                pointerHex = pointerManager.CreatePointerLittleEndian(snesAddress, Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerLength);
+                                pointerHex = pointerManager.CreatePointerLittleEndian(snesAddress, Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerLength);
                                 dataType = Enums.E_DataType.ByteArray;
                                 break;
                             case Enums.PointerType.ThreeByteMetalSladerDXPrimary:
                             case Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength:
                                 //Because this string is compressed, we will first assign an integer and then later when the order is correct, it'll be converted to a byte[]
-                                int length2 = Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength
+                                int length2 = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength
                                     ? 0
                                     : srcArray.Length;
                                 snesAddress = pointerManager.CreateAddressMetalSladerSNES(snesAddress, length2);
@@ -471,8 +471,8 @@ public class MainManager
                             case Enums.PointerType.ThreeByteMetalSladerNESPrimaryNoLength:
                             case Enums.PointerType.ThreeByteMetalSladerNESTransPrimaryNoLength:
                                 {
-                                    var isTrans = Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESTransPrimaryNoLength;
-                                    int length3 = Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESPrimaryNoLength || isTrans
+                                    var isTrans = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESTransPrimaryNoLength;
+                                    int length3 = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESPrimaryNoLength || isTrans
                                         ? 0
                                         : srcArray.Length;
                                     snesAddress = pointerManager.CreateAddressMetalSladerNES(snesAddress, length3, isTrans);
@@ -483,7 +483,7 @@ public class MainManager
                                 dataType = Enums.E_DataType.NoDataTpye;
                                 break;
                             case Enums.PointerType.Custom:
-                                pointerHex = pointerManager.CreateAddressCustomFormat(snesAddress, Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].CustomPointerFormat);
+                                pointerHex = pointerManager.CreateAddressCustomFormat(snesAddress, Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].CustomPointerFormat);
                                 dataType = Enums.E_DataType.ByteArray;
                                 break;
                             case Enums.PointerType.MoonPrincessTrans:
@@ -499,27 +499,27 @@ public class MainManager
                         switch (dataType)
                         {
                             case Enums.E_DataType.IntAddress:
-                                pointerArrangedData[entryUwner][pointerTableOffset][entryNo] = snesAddress;
+                                pointerArrangedData[entryOwner][pointerTableOffset][entryNo] = snesAddress;
                                 // The goto makes both pointer kinds fall through to the NoDataTpye
                                 // case, so the entry's bytes are appended to its range exactly
                                 // once.
                                 goto case Enums.E_DataType.NoDataTpye;
                             case Enums.E_DataType.ByteArray:
-                                pointerArrangedData[entryUwner][pointerTableOffset][entryNo] = pointerHex;
+                                pointerArrangedData[entryOwner][pointerTableOffset][entryNo] = pointerHex;
                                 goto case Enums.E_DataType.NoDataTpye;
                             case Enums.E_DataType.NoDataTpye:
                                 entryArrangedData[writableAddressRangeString] = entryArrangedData[writableAddressRangeString].Concat(srcArray).ToList();
                                 break;
                             default:
-                                throw new Exception($"No pointer data type. Pointer type: {Setting.settings.Pointers.Write[entryUwner].PointerFormat[0].PointerType}.");
+                                throw new Exception($"No pointer data type. Pointer type: {Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType}.");
                         }
 
                     }
                     else //Quick reassignment. Same entry but under different pointer
                     {
-                        var samePointerAs = scriptDataStructure.IndexTables[entryUwner].Entries[(pointerTableOffset, entryNo)].SamePointerAs;
-                        pointerArrangedData[entryUwner][pointerTableOffset][entryNo] = pointerArrangedData[samePointerAs.IndexTable][samePointerAs.PointerTableLocation][samePointerAs.EntryNo];
-                        var pbyte = pointerArrangedData[entryUwner][pointerTableOffset][entryNo];
+                        var samePointerAs = scriptDataStructure.IndexTables[entryOwner].Entries[(pointerTableOffset, entryNo)].SamePointerAs;
+                        pointerArrangedData[entryOwner][pointerTableOffset][entryNo] = pointerArrangedData[samePointerAs.IndexTable][samePointerAs.PointerTableLocation][samePointerAs.EntryNo];
+                        var pbyte = pointerArrangedData[entryOwner][pointerTableOffset][entryNo];
                         if (pbyte == null)
                         {
                             throw new Exception("Pointer bytes cannot be null");
