@@ -31,10 +31,10 @@ public class MainManager
 
         // Settings are read again so that edits made since construction are used.
         Setting.ReadSettingsFile(settingsFilePath);
-        var s = JsonConvert.DeserializeObject<ScriptIndexTable>(File.ReadAllText(Setting.settings.Scripts.ScriptPath));
+        var script = JsonConvert.DeserializeObject<ScriptIndexTable>(File.ReadAllText(Setting.settings.Scripts.ScriptPath));
 
         if (Global.Verbose) {  Console.WriteLine("Compressing text data."); }
-        var compressIndexTable = Stopwatch.StartNew();
+        var stopwatch = Stopwatch.StartNew();
         var widthCalc = new WidthCalc();
 
         int totalBytes = 0, totalChars = 0;
@@ -43,7 +43,7 @@ public class MainManager
         // This first pass creates a slot for every entry of every table before any encoding. A
         // SamePointerAs lookup into another table then finds its key even if that table comes
         // later.
-        foreach (var indIt in s.IndexTable)
+        foreach (var indIt in script.IndexTable)
 
         {
             if (!Setting.settings.Pointers.Write.ContainsKey(indIt.Key))
@@ -71,7 +71,7 @@ public class MainManager
             }
         }
 
-        foreach (var indIt in s.IndexTable)
+        foreach (var indIt in script.IndexTable)
         {
             Console.WriteLine($"Encoding indextable: {indIt.Key}");
 
@@ -108,7 +108,6 @@ public class MainManager
                     {
                         Console.Out.WriteLine($"Pointer Table: {MyMath.DecToHex(pointerTable.Key, Prefix.X, 2)}; Line number: {entry.Key}; ");
                     }
-                    var entryNo = entry.Key;
 
                     if (Setting.settings.Misc.MultiplePointersReferencingAString && entry.Value.SamePointerAs != null)
                     {
@@ -127,10 +126,10 @@ public class MainManager
                         //Add SquishyText here to the new script only if the key exists
                         if (!string.IsNullOrEmpty(Setting.settings.Pointers.Write[indIt.Key].RenderFormat.SquishyTextFile))
                         {
-                            var s2 = new SquishyText($"{Setting.settings.Pointers.Write[indIt.Key].RenderFormat.SquishyTextFile} - New.tbl",
+                            var squishyText = new SquishyText($"{Setting.settings.Pointers.Write[indIt.Key].RenderFormat.SquishyTextFile} - New.tbl",
                                 Setting.settings.Pointers.Write[indIt.Key].RenderFormat.SquishyTextFileUseregex);
-                            s2.ReadSquishyTextFile();
-                            textToEncode = s2.AddSquishyText(textToEncode);
+                            squishyText.ReadSquishyTextFile();
+                            textToEncode = squishyText.AddSquishyText(textToEncode);
 
                         }
 
@@ -202,11 +201,11 @@ public class MainManager
             }
         }
 
-        compressIndexTable.Stop();
+        stopwatch.Stop();
         if (Global.Verbose)
         {
             // Integer division shows whole seconds only, so runs under one second print 0.
-            Console.WriteLine($"Compressed text to bytes in: {compressIndexTable.ElapsedMilliseconds / 1000} second(s).");
+            Console.WriteLine($"Compressed text to bytes in: {stopwatch.ElapsedMilliseconds / 1000} second(s).");
             Console.WriteLine("Compressed script size: " + MyMath.DecToHex(totalBytes, Prefix.X, 2) + " bytes.");
             Console.WriteLine("Uncompressed script size: " + MyMath.DecToHex(totalChars, Prefix.X, 2) + " characters.");
 
@@ -238,7 +237,7 @@ public class MainManager
         {
             Console.WriteLine("Creating addresses and arranged data.");
         }
-        compressIndexTable = Stopwatch.StartNew();
+        stopwatch = Stopwatch.StartNew();
         foreach (var writeRegion in Setting.settings.Write.WriteRegion)
         {
             // This is set by every placed entry and read after the region's loop to pick how all
@@ -304,7 +303,6 @@ public class MainManager
                     var currentLine = lineKvpStack.Pop();
                     var pointerTableOffset = currentLine.Key.Item1;
                     var entryNo = currentLine.Key.Item2;
-                    var scriptHEX = currentLine.Value;
 
                     //Because of how these pointers are generated, it's more efficient to check here than later
                     if (entryNo >= pointerArrangedData[entryOwner][pointerTableOffset].Length)
@@ -320,7 +318,7 @@ public class MainManager
                         Console.WriteLine($"Pointer Address: {MyMath.DecToHex(pointerTableOffset, Prefix.X, 2)}; Line number: {entryNo}; ");
                     }
 
-                    var srcArray = scriptHEX;
+                    var scriptData = currentLine.Value;
 
                     //Because of how these pointers are generated, it's more efficient to write below after this space-saving test. 
                     if (storeOutOfOrderToSaveSpace)
@@ -337,9 +335,9 @@ public class MainManager
                     long available;
                     while (true)
                     {
-                        scriptLength = srcArray == null
+                        scriptLength = scriptData == null
                             ? 0
-                            : srcArray.Length;
+                            : scriptData.Length;
                         writeableRange = writeRegion.WriteableAddressRanges[writeableAddressRangeIndex];
                         if (!entryArrangedData.ContainsKey(writeableRange))
                         {
@@ -398,8 +396,6 @@ public class MainManager
                         Console.WriteLine($"Write region: {writeableAddressRangeIndex}");
                     }
 
-                    var writableAddressRangeString = writeRegion.WriteableAddressRanges[writeableAddressRangeIndex];
-
                     long pcAddress;
                     // An entry marked SamePointerAs gets no bytes of its own and reuses the
                     // pointer of the entry it names. That entry must already be placed by this
@@ -409,7 +405,7 @@ public class MainManager
                         // The next free byte in the range is its start address plus the bytes
                         // already placed there. For example, a range starting at 0x20000 that
                         // already holds 0x140 bytes puts this entry at 0x20140.
-                        pcAddress = entryArrangedData[writableAddressRangeString].Count + Setting.settings.Write.WriteableRange[writableAddressRangeString].StartAddress;
+                        pcAddress = entryArrangedData[writeableRange].Count + Setting.settings.Write.WriteableRange[writeableRange].StartAddress;
 
                         byte[] pointerHex = null;
                         bool isValid = true;
@@ -461,10 +457,10 @@ public class MainManager
                             case Enums.PointerType.ThreeByteMetalSladerDXPrimary:
                             case Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength:
                                 //Because this string is compressed, we will first assign an integer and then later when the order is correct, it'll be converted to a byte[]
-                                int length2 = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength
+                                int snesLength = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerDXPrimaryNoLength
                                     ? 0
-                                    : srcArray.Length;
-                                snesAddress = pointerManager.CreateAddressMetalSladerSNES(snesAddress, length2);
+                                    : scriptData.Length;
+                                snesAddress = pointerManager.CreateAddressMetalSladerSNES(snesAddress, snesLength);
                                 dataType = Enums.E_DataType.IntAddress;
                                 break;
                             case Enums.PointerType.ThreeByteMetalSladerNESPrimary:
@@ -472,10 +468,10 @@ public class MainManager
                             case Enums.PointerType.ThreeByteMetalSladerNESTransPrimaryNoLength:
                                 {
                                     var isTrans = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESTransPrimaryNoLength;
-                                    int length3 = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESPrimaryNoLength || isTrans
+                                    int nesLength = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType == Enums.PointerType.ThreeByteMetalSladerNESPrimaryNoLength || isTrans
                                         ? 0
-                                        : srcArray.Length;
-                                    snesAddress = pointerManager.CreateAddressMetalSladerNES(snesAddress, length3, isTrans);
+                                        : scriptData.Length;
+                                    snesAddress = pointerManager.CreateAddressMetalSladerNES(snesAddress, nesLength, isTrans);
                                     dataType = Enums.E_DataType.IntAddress;
                                 }
                                 break;
@@ -508,7 +504,7 @@ public class MainManager
                                 pointerArrangedData[entryOwner][pointerTableOffset][entryNo] = pointerHex;
                                 goto case Enums.E_DataType.NoDataTpye;
                             case Enums.E_DataType.NoDataTpye:
-                                entryArrangedData[writableAddressRangeString] = entryArrangedData[writableAddressRangeString].Concat(srcArray).ToList();
+                                entryArrangedData[writeableRange] = entryArrangedData[writeableRange].Concat(scriptData).ToList();
                                 break;
                             default:
                                 throw new Exception($"No pointer data type. Pointer type: {Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerType}.");
@@ -519,8 +515,8 @@ public class MainManager
                     {
                         var samePointerAs = scriptDataStructure.IndexTables[entryOwner].Entries[(pointerTableOffset, entryNo)].SamePointerAs;
                         pointerArrangedData[entryOwner][pointerTableOffset][entryNo] = pointerArrangedData[samePointerAs.IndexTable][samePointerAs.PointerTableLocation][samePointerAs.EntryNo];
-                        var pbyte = pointerArrangedData[entryOwner][pointerTableOffset][entryNo];
-                        if (pbyte == null)
+                        var pointer = pointerArrangedData[entryOwner][pointerTableOffset][entryNo];
+                        if (pointer == null)
                         {
                             throw new Exception("Pointer bytes cannot be null");
                         }
@@ -544,7 +540,7 @@ public class MainManager
                 foreach (var pointerTableLocation in Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].Address)
                 {
                     var pointerLength = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerLength;
-                    var pbyte = pointerArrangedData[entryOwner][pointerTableLocation];
+                    var pointers = pointerArrangedData[entryOwner][pointerTableLocation];
                     if (Setting.settings.Misc.GetFileToWritePointerFromPointersField)
                     {
                         ROM.CURRENT_ROM = Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].File;
@@ -572,9 +568,9 @@ public class MainManager
                         case Enums.E_DataType.NoDataTpye:
                             continue; //Do nothing. No Pointer
                         case Enums.E_DataType.IntAddress:
-                            for (int i = 0; i < pbyte.Length; i++)
+                            for (int i = 0; i < pointers.Length; i++)
                             {
-                                if (pbyte[i] == null)
+                                if (pointers[i] == null)
                                 {
                                     throw new Exception($"Entry #{i} doesn't exist in settings file.");
                                 }
@@ -582,7 +578,7 @@ public class MainManager
                                 // first, and Reverse turns it big-endian. The copy below then
                                 // keeps the last PointerLength bytes. For example, 0x00123456 with
                                 // a length of 3 gives 12 34 56.
-                                var modifiedPtrBytes = BitConverter.GetBytes(Convert.ToUInt32(pbyte[i])).Reverse().ToArray();
+                                var modifiedPtrBytes = BitConverter.GetBytes(Convert.ToUInt32(pointers[i])).Reverse().ToArray();
                                 var newPtrBytesNoEmpty = new byte[Setting.settings.Pointers.Write[entryOwner].PointerFormat[0].PointerLength];
                                 Array.Copy(modifiedPtrBytes, modifiedPtrBytes.Length - newPtrBytesNoEmpty.Length, newPtrBytesNoEmpty, 0, newPtrBytesNoEmpty.Length);
                                 // The entry i pointer sits at table + i * (PointerLength +
@@ -601,14 +597,14 @@ public class MainManager
 
                     // Every slot must have been filled by a placed entry. A configured entry
                     // number with no line in the script leaves a null and throws.
-                    for (int i = 0; i < pbyte.Length; i++)
+                    for (int i = 0; i < pointers.Length; i++)
                     {
-                        var line = (byte[])pbyte[i];
-                        if (line == null)
+                        var pointerBytes = (byte[])pointers[i];
+                        if (pointerBytes == null)
                         {
                             throw new Exception($"Pointer is null. Index {i}");
                         }
-                        if (line.Length == 0)
+                        if (pointerBytes.Length == 0)
                         {
                             throw new Exception("Pointer array cannot be empty");
                         }
@@ -620,17 +616,17 @@ public class MainManager
                                 MyMath.DecToHex(dataOffset, Prefix.X, 2) + "; File size: " + MyMath.DecToHex(ROM.DATA.Length, Prefix.X, 2));
                         }
 
-                        Array.Copy(line, 0, ROM.DATA, dataOffset, pointerLength);
+                        Array.Copy(pointerBytes, 0, ROM.DATA, dataOffset, pointerLength);
                     }
                 }
 
             }
         }
-        compressIndexTable.Stop();
+        stopwatch.Stop();
 
         if (Global.Verbose)
         {
-            Console.WriteLine($"Created addresses and arranged data in: {compressIndexTable.ElapsedMilliseconds / 1000} second(s).");
+            Console.WriteLine($"Created addresses and arranged data in: {stopwatch.ElapsedMilliseconds / 1000} second(s).");
         }
 
         //Fills the unused space of each writeable range with 0xFF.
@@ -638,14 +634,14 @@ public class MainManager
         int wastedSpace = 0;
         foreach (var v in Setting.settings.Write.WriteableRange)
         {
-            var tmpOld = entryArrangedData[v.Key].Count;
+            var bytesPlaced = entryArrangedData[v.Key].Count;
             // The unused tail of each range is padded with 0xFF so the whole range is overwritten.
             // Padding counts as wasted only for ranges that received some text.
             while (Setting.settings.Write.WriteableRange[v.Key].Size > entryArrangedData[v.Key].Count)
             {
-                entryArrangedData[v.Key].Add((byte)0xFF);
+                entryArrangedData[v.Key].Add(0xFF);
                 freeSpaceLeft++;
-                if (tmpOld != 0)
+                if (bytesPlaced != 0)
                 {
                     wastedSpace++;
                 }
@@ -967,7 +963,7 @@ public class MainManager
         var indexTable = new ScriptIndexTable();
 
         if (Global.Verbose) { Console.Out.WriteLine("Reading data"); }
-        var dumpIndexTable = Stopwatch.StartNew();
+        var stopwatch = Stopwatch.StartNew();
         foreach (var kvp in Setting.settings.Pointers.Read)
         {
 
@@ -1082,10 +1078,10 @@ public class MainManager
 
                 if (!string.IsNullOrEmpty(kvp.Value.RenderFormat.SquishyTextFile))
                 {
-                    var s2 = new SquishyText(string.Format("{0} - Original.tbl", kvp.Value.RenderFormat.SquishyTextFile),
+                    var squishyText = new SquishyText(string.Format("{0} - Original.tbl", kvp.Value.RenderFormat.SquishyTextFile),
                         kvp.Value.RenderFormat.SquishyTextFileUseregex);
-                    s2.ReadSquishyTextFile();
-                    value = s2.AddSquishyText(value);
+                    squishyText.ReadSquishyTextFile();
+                    value = squishyText.AddSquishyText(value);
                 }
 
 
@@ -1115,38 +1111,38 @@ public class MainManager
                     entryOwnerOfPrimaryPointer = null;
                 }
 
-                var s = new Dictionary<Enums.ScriptTypes, List<string>>();
+                var texts = new Dictionary<Enums.ScriptTypes, List<string>>();
 
                 if (Setting.settings.Scripts.Original)
                 {
-                    s.Add(Enums.ScriptTypes.Original, new List<string> { value });
+                    texts.Add(Enums.ScriptTypes.Original, new List<string> { value });
                 }
 
                 if (Setting.settings.Scripts.New)
                 {
                     // New starts empty for each original line, or null for duplicates.
-                    s.Add(Enums.ScriptTypes.New, new List<string> { value == null ? null : "" });
+                    texts.Add(Enums.ScriptTypes.New, new List<string> { value == null ? null : "" });
 
                 }
 
                 if (Setting.settings.Scripts.Comment)
                 {
-                    s.Add(Enums.ScriptTypes.Comment, new List<string> { value == null ? null : "" });
+                    texts.Add(Enums.ScriptTypes.Comment, new List<string> { value == null ? null : "" });
                 }
 
                 if (Setting.settings.Scripts.Proof)
                 {
-                    s.Add(Enums.ScriptTypes.Proof, new List<string> { value == null ? null : "" });
+                    texts.Add(Enums.ScriptTypes.Proof, new List<string> { value == null ? null : "" });
                 }
 
                 if (Setting.settings.Scripts.Bytes)
                 {
-                    s.Add(Enums.ScriptTypes.Bytes, new List<string> { MyMath.FormatBytesInBrackets(dialogueBytes.ToArray()) });
+                    texts.Add(Enums.ScriptTypes.Bytes, new List<string> { MyMath.FormatBytesInBrackets(dialogueBytes.ToArray()) });
                 }
 
                 if (Setting.settings.Scripts.Menu)
                 {
-                    s.Add(Enums.ScriptTypes.Menu, new List<string> { "" });
+                    texts.Add(Enums.ScriptTypes.Menu, new List<string> { "" });
                 }
 
                 indexTable.IndexTable[kvp.Key].PointerTable[kvp2.Key.Item1].PointerTableEntry.Add(
@@ -1155,7 +1151,7 @@ public class MainManager
                             PointerLocation = MyMath.DecToHex(masterPointerHexLocation, Prefix.X, 2),
                             TextLocation = MyMath.DecToHex(masterPointerAddress, Prefix.X, 2),
                             ByteLength = MyMath.DecToHex(dialogueBytes.Count, Prefix.X, 2),
-                            Text = s,
+                            Text = texts,
                             SamePointerAs = entryOwnerOfPrimaryPointer
                         }
                    );
@@ -1168,10 +1164,10 @@ public class MainManager
         }
 
 
-        dumpIndexTable.Stop();
+        stopwatch.Stop();
         if (Global.Verbose)
         {
-            Console.WriteLine($"Dumped script text in: {dumpIndexTable.ElapsedMilliseconds / 1000} second(s).");
+            Console.WriteLine($"Dumped script text in: {stopwatch.ElapsedMilliseconds / 1000} second(s).");
         }
 
         if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(Setting.settings.Scripts.ScriptPath))))
