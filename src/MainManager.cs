@@ -702,8 +702,8 @@ public class MainManager
         Setting.ReadSettingsFile(settingsFilePath);
         var pointerManager = new PointerManager();
 
-        //Creates a dictionary sorted by RomID. Each value contains a SortedDictionary, consisting of PointerTable Locations and the entry numbers.
-        var pointersMasterNoOrder = new SortedDictionary<string, SortedDictionary<(long pointerTableOffset, int indexPointerTableOffset), Entry>>();
+        //Creates a dictionary sorted by table name. Each value contains a SortedDictionary, consisting of PointerTable Locations and the entry numbers.
+        var masterPointers = new SortedDictionary<string, SortedDictionary<(long pointerTableOffset, int entryNo), Entry>>();
 
         var samePointerAs = new SortedDictionary<(string rom, long pcAddress), SamePointerAs>();
 
@@ -730,21 +730,21 @@ public class MainManager
                 throw new Exception("PointerType and SpecialPointerFormat both must be filled out for a custom pointer to be read.");
             }
 
-            pointersMasterNoOrder.Add(v.Key, new SortedDictionary<(long pointerTableOffset, int indexPointerTableOffset), Entry>());
+            masterPointers.Add(v.Key, new SortedDictionary<(long pointerTableOffset, int entryNo), Entry>());
 
             //Repeat the reading below for this number of pointers.
             foreach (var pointerTableLocation in v.Value.PointerFormat[0].Address.OrderBy(i => i))
             {
-                for (int indexPointerTableOffset = 0; indexPointerTableOffset < v.Value.PointerFormat[0].EntryNumber; indexPointerTableOffset++)
+                for (int entryNo = 0; entryNo < v.Value.PointerFormat[0].EntryNumber; entryNo++)
                 {
-                    if (pointersMasterNoOrder[v.Key].ContainsKey((pointerTableLocation, indexPointerTableOffset)))
+                    if (masterPointers[v.Key].ContainsKey((pointerTableLocation, entryNo)))
                     {
                         throw new Exception(
-                            $"A text entry with the following information already exists: pointerTableLocation: {MyMath.DecToHex(pointerTableLocation, Prefix.X, 2)}, entryNo: {indexPointerTableOffset}");
+                            $"A text entry with the following information already exists: pointerTableLocation: {MyMath.DecToHex(pointerTableLocation, Prefix.X, 2)}, entryNo: {entryNo}");
                     }
 
-                    //Add a new "first class" entry in pointersMasterNoOrder
-                    pointersMasterNoOrder[v.Key].Add((pointerTableLocation, indexPointerTableOffset), new Entry());
+                    //Add a new "first class" entry in masterPointers
+                    masterPointers[v.Key].Add((pointerTableLocation, entryNo), new Entry());
 
                     //Read pointer type
                     var pointerType = v.Value.PointerFormat[0].PointerType;
@@ -771,12 +771,12 @@ public class MainManager
                             // For a Normal grouping, the entry's pointer is at table + index *
                             // (PointerLength + BytesBetween). This is the same layout the write
                             // path uses.
-                            masterPointerLocations = (pointerTableLocation + indexPointerTableOffset * pointerLength +
-                                                      indexPointerTableOffset * v.Value.PointerFormat[0].BytesBetween);
+                            masterPointerLocations = (pointerTableLocation + entryNo * pointerLength +
+                                                      entryNo * v.Value.PointerFormat[0].BytesBetween);
                             break;
                         case Enums.PointerGrouping.SingleEntryFixedSize:
                         case Enums.PointerGrouping.Single:
-                            if (indexPointerTableOffset > 0)
+                            if (entryNo > 0)
                             {
                                 isFirstPointerInGroup = false;
                             }
@@ -795,7 +795,7 @@ public class MainManager
                                             MyMath.DecToHex(pointerTableLocation, Prefix.None, 2) + "; PointerLocation: 0x" +
                                             MyMath.DecToHex(masterPointerLocations, Prefix.None, 2));
                     }
-                    pointersMasterNoOrder[v.Key][(pointerTableLocation, indexPointerTableOffset)].MasterPointerLocations = masterPointerLocations;
+                    masterPointers[v.Key][(pointerTableLocation, entryNo)].MasterPointerLocations = masterPointerLocations;
 
                     if (pointerLength < 0)
                     {
@@ -810,9 +810,9 @@ public class MainManager
 
                     if (Global.Debug)
                     {
-                        Console.WriteLine($"Reading address: {MyMath.DecToHex(masterPointerLocations, Prefix.X, 2)}; Name: {v.Key};Index: {indexPointerTableOffset:0000};");
+                        Console.WriteLine($"Reading address: {MyMath.DecToHex(masterPointerLocations, Prefix.X, 2)}; Name: {v.Key};Index: {entryNo:0000};");
                     }
-                    bool readingCanContinue = false; //Is true when a pointer isn't read
+                    bool hasNoPointer = false; //Is true when a pointer isn't read
                     switch (pointerType)
                     {
                         case Enums.PointerType.LittleEndian:
@@ -835,7 +835,7 @@ public class MainManager
                             pointerManager.ReadBigEndian(pointerBytes, out masterPointerAddresses);
                             break;
                         case Enums.PointerType.None:
-                            readingCanContinue = true;
+                            hasNoPointer = true;
                             // With no pointer, the text is taken to start at the table address
                             // itself.
                             masterPointerAddresses = pointerTableLocation;
@@ -864,7 +864,7 @@ public class MainManager
                         case Enums.PointerGrouping.SingleEntryFixedSize:
                             // Fixed-size entries are laid out back to back. For example, a base of
                             // 0x8000 with a length of 0x10 puts entry 3 at 0x8030.
-                            masterPointerAddresses += indexPointerTableOffset * length;
+                            masterPointerAddresses += entryNo * length;
                             break;
                         case Enums.PointerGrouping.Single:
                             break;
@@ -872,7 +872,7 @@ public class MainManager
                             throw new Exception($"Invalid pointer grouping vakue: {pointerGrouping}");
                     }
 
-                    if (!readingCanContinue)
+                    if (!hasNoPointer)
                     {
                         var pcDifference = v.Value.PointerFormat[0].PcDifference;
                         if (masterPointerAddresses + pcDifference < 0)
@@ -925,7 +925,7 @@ public class MainManager
                         if (masterPointerAddresses > ROM.ALL[v.Value.RenderFormat.File].Length)
                         {
                             throw new IndexOutOfRangeException(
-                                $"Pointer bigger than ROM size. Key: {v.Key}; EntryNo: {indexPointerTableOffset}; Pointer Table Location: {MyMath.DecToHex(pointerTableLocation, Prefix.X, 2)}; PointerAddress: {MyMath.DecToHex(masterPointerAddresses, Prefix.None, 2)}");
+                                $"Pointer bigger than ROM size. Key: {v.Key}; EntryNo: {entryNo}; Pointer Table Location: {MyMath.DecToHex(pointerTableLocation, Prefix.X, 2)}; PointerAddress: {MyMath.DecToHex(masterPointerAddresses, Prefix.None, 2)}");
                         }
                     }
 
@@ -934,22 +934,22 @@ public class MainManager
                         Console.WriteLine($"Bytes: {MyMath.FormatByteInBrackets(pointerBytes)}; Pointer Address: 0x{masterPointerAddresses:X8}; Length: 0x{length:X3}");
                     }
 
-                    pointersMasterNoOrder[v.Key][(pointerTableLocation, indexPointerTableOffset)].MasterPointerAddresses = masterPointerAddresses;
-                    pointersMasterNoOrder[v.Key][(pointerTableLocation, indexPointerTableOffset)].MasterLength = length;
+                    masterPointers[v.Key][(pointerTableLocation, entryNo)].MasterPointerAddresses = masterPointerAddresses;
+                    masterPointers[v.Key][(pointerTableLocation, entryNo)].MasterLength = length;
 
                     //Save pointer to table if it's the first one
                     if (isFirstPointerInGroup)
                     {
-                        string pointerFieldName = v.Value.RenderFormat.File;
+                        string textFile = v.Value.RenderFormat.File;
                         // The first entry to reach a given file and address becomes its owner.
                         // Tables are read in settings order and addresses ascending, so that order
                         // decides which entry keeps the text.
-                        if (!samePointerAs.ContainsKey((pointerFieldName, masterPointerAddresses)))
+                        if (!samePointerAs.ContainsKey((textFile, masterPointerAddresses)))
                         {
-                            samePointerAs.Add((pointerFieldName, masterPointerAddresses), new SamePointerAs(v.Key, pointerTableLocation, indexPointerTableOffset));
+                            samePointerAs.Add((textFile, masterPointerAddresses), new SamePointerAs(v.Key, pointerTableLocation, entryNo));
                         }
                     }
-                    pointersMasterNoOrder[v.Key][(pointerTableLocation, indexPointerTableOffset)].MasterLength = length;
+                    masterPointers[v.Key][(pointerTableLocation, entryNo)].MasterLength = length;
                 }
             }
         }
@@ -973,7 +973,7 @@ public class MainManager
             indexTable.IndexTable.Add(kvp.Key, new ScriptIndexTable.Entry());
 
             if (Global.Verbose) { Console.Out.WriteLine("Getting data for: " + kvp.Key); }
-            foreach (var kvp2 in pointersMasterNoOrder[kvp.Key])
+            foreach (var kvp2 in masterPointers[kvp.Key])
             {
                 Enums.PointerGrouping pointerGrouping = kvp.Value.PointerFormat[0].PointerGrouping;
                 var entryWithinIndex = kvp2.Key.Item2;
@@ -994,7 +994,7 @@ public class MainManager
                         value = textParsingManager.ReadByteStreamWithPointer(kvp2.Value.MasterPointerAddresses, kvp.Key, kvp.Value, out dialogueBytes, out dialogueBytesForDictionary, ROM.DATA);
                         break;
                     case Enums.DialogueReadType.HasLengthVar:
-                        dialogueBytesForDictionary = dialogueBytes = textParsingManager.ReadByteStreamWithPointerInSize(pointersMasterNoOrder[kvp.Key][kvp2.Key], ROM.DATA);
+                        dialogueBytesForDictionary = dialogueBytes = textParsingManager.ReadByteStreamWithPointerInSize(masterPointers[kvp.Key][kvp2.Key], ROM.DATA);
                         break;
                     case Enums.DialogueReadType.MarioPicrossSNES:
                         value = textParsingManager.ReadByteMarioPicrossSNES(kvp2.Value.MasterPointerAddresses, kvp.Key, kvp.Value, out dialogueBytes, out dialogueBytesForDictionary);
@@ -1023,22 +1023,22 @@ public class MainManager
                 }
 
                 //Increment to next location (dialogue end + 1)
-                if (specialPointerDetection && pointerGrouping == Enums.PointerGrouping.Single && pointersMasterNoOrder.ContainsKey(kvp.Key) && pointersMasterNoOrder[kvp.Key].ContainsKey((kvp2.Key.Item1, entryWithinIndex)))
+                if (specialPointerDetection && pointerGrouping == Enums.PointerGrouping.Single && masterPointers.ContainsKey(kvp.Key) && masterPointers[kvp.Key].ContainsKey((kvp2.Key.Item1, entryWithinIndex)))
                 {
                     // For the Single grouping, the next entry's start is overwritten with this
                     // entry's start plus the bytes just read; SingleEntryFixedSize entries keep
                     // their step of FixedSize. This relies on the sorted keys visiting entries in
                     // ascending order.
                     var t = (kvp2.Key.Item1, entryWithinIndex + 1);
-                    if (pointersMasterNoOrder[kvp.Key].ContainsKey(t))
+                    if (masterPointers[kvp.Key].ContainsKey(t))
                     {
-                        pointersMasterNoOrder[kvp.Key][t].MasterPointerAddresses = kvp2.Value.MasterPointerAddresses + dialogueBytes.Count;
+                        masterPointers[kvp.Key][t].MasterPointerAddresses = kvp2.Value.MasterPointerAddresses + dialogueBytes.Count;
                     }
                 }
 
                 if (Global.Debug)
                 {
-                    Console.Out.WriteLine("Primary: " + MyMath.DecToHex(pointersMasterNoOrder[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerAddresses, Prefix.X, 2) + ":");
+                    Console.Out.WriteLine("Primary: " + MyMath.DecToHex(masterPointers[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerAddresses, Prefix.X, 2) + ":");
                     Console.Out.WriteLine(MyMath.FormatBytesInBrackets(dialogueBytes.ToArray()));
                 }
 
@@ -1085,8 +1085,8 @@ public class MainManager
                 }
 
 
-                var masterPointerHexLocation = pointersMasterNoOrder[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerLocations;
-                var masterPointerAddress = pointersMasterNoOrder[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerAddresses;
+                var masterPointerLocation = masterPointers[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerLocations;
+                var masterPointerAddress = masterPointers[kvp.Key][(kvp2.Key.Item1, entryWithinIndex)].MasterPointerAddresses;
 
                 SamePointerAs entryOwnerOfPrimaryPointer = null;
 
@@ -1148,7 +1148,7 @@ public class MainManager
                 indexTable.IndexTable[kvp.Key].PointerTable[kvp2.Key.Item1].PointerTableEntry.Add(
                         kvp2.Key.Item2, new ScriptIndexTable.PointerTableEntry
                         {
-                            PointerLocation = MyMath.DecToHex(masterPointerHexLocation, Prefix.X, 2),
+                            PointerLocation = MyMath.DecToHex(masterPointerLocation, Prefix.X, 2),
                             TextLocation = MyMath.DecToHex(masterPointerAddress, Prefix.X, 2),
                             ByteLength = MyMath.DecToHex(dialogueBytes.Count, Prefix.X, 2),
                             Text = texts,
