@@ -3,7 +3,7 @@ public static class Constants
     /// <summary>
     /// Table file lines are key=value.
     /// </summary>
-    public const string SEPERATOR = "=";
+    public const string SEPARATOR = "=";
     /// <summary>
     /// Table files are split on these characters.
     /// </summary>

@@ -370,7 +370,7 @@ public class MyDictionary
                         Console.WriteLine(item);
                     }
                     // A line without the separator, such as a comment, holds no entry.
-                    if (!item.Contains(Constants.SEPERATOR))
+                    if (!item.Contains(Constants.SEPARATOR))
                     {
                         continue;
                     }
@@ -545,14 +545,14 @@ public class MyDictionary
     private static byte[] GetHexValueFromFileLine(string str)
     {
         string encoding = ProperEncoding(str);
-        int SeperatorIndex = encoding.IndexOf(Constants.SEPERATOR);
-        string hexstr = str.Substring(0, SeperatorIndex);
+        int SeparatorIndex = encoding.IndexOf(Constants.SEPARATOR);
+        string hexstr = str.Substring(0, SeparatorIndex);
         return MyMath.HexToBytes(hexstr);
     }
     private static string GetstringFromFileLine(string str)
     {
         string encoding = ProperEncoding(str);
-        int SeperatorIndex = encoding.IndexOf(Constants.SEPERATOR);
-        return str.Substring(SeperatorIndex + Constants.SEPERATOR.Length).ToString();
+        int SeparatorIndex = encoding.IndexOf(Constants.SEPARATOR);
+        return str.Substring(SeparatorIndex + Constants.SEPARATOR.Length).ToString();
     }
 }

@@ -827,15 +827,15 @@ class WidthCalc
     /// </summary>
     byte[] GetHexValueFromFileLine(string Str)
     {
-        int indexOfSeperator = Str.IndexOf(Constants.SEPERATOR);
-        return MyMath.HexToBytes(Str.Substring(0, indexOfSeperator));
+        int indexOfSeparator = Str.IndexOf(Constants.SEPARATOR);
+        return MyMath.HexToBytes(Str.Substring(0, indexOfSeparator));
 
     }
 
     //the text after the separator
     int ParseLengthFileLine(string str)
     {
-        int indexOfSeperator = str.IndexOf(Constants.SEPERATOR);
-        return int.Parse(str.Substring(indexOfSeperator + Constants.SEPERATOR.Length).ToString());
+        int indexOfSeparator = str.IndexOf(Constants.SEPARATOR);
+        return int.Parse(str.Substring(indexOfSeparator + Constants.SEPARATOR.Length).ToString());
     }
 }
