@@ -185,11 +185,10 @@ public class MyDictionary
                     if (DictSortedByString[sFirstChar].ByString.ContainsKey(sResult))
                     {
                         byte[] ByteVal = DictSortedByString[sFirstChar].ByString[sResult];
-                        byte[] KVKey = kv.Key;
-                        if (!ByteVal.SequenceEqual(KVKey))
+                        if (!ByteVal.SequenceEqual(kv.Key))
                         {
                             throw new Exception("Dictionary already contains an entry of the string value: " + sResult + ";\n"+
-                                "Original: " + MyMath.FormatByteInBrackets(ByteVal) + "; Duplicate: " + MyMath.FormatByteInBrackets(KVKey) + "\n"+
+                                "Original: " + MyMath.FormatByteInBrackets(ByteVal) + "; Duplicate: " + MyMath.FormatByteInBrackets(kv.Key) + "\n"+
                                 "Check your dictionary for duplicate values and your SquishyText files.");
                         }
                     }
@@ -252,13 +251,13 @@ public class MyDictionary
                     ResultType = Enums.DictionaryTables.Dictionary;
                     // Dictionary values are decoded recursively with the same tables, so an entry
                     // can contain other entries.
-                    ResultValue = GetDictionaryAsString(DictSortByKey[currByteArray], DictionaryInteractionType, out string NotUsed);
+                    ResultValue = GetDictionaryAsString(DictSortByKey[currByteArray], DictionaryInteractionType, out _);
                     break;
                 }
                 if (DictionaryInteractionType.Contains(Enums.DictionaryTables.ChrDictionary) && DictSortByKey.ContainsKey(currByteArray) && DictSortByKey[currByteArray].Length != 0)
                 {
                     ResultType = Enums.DictionaryTables.Dictionary;
-                    ResultValue = GetDictionaryAsString(currByteArray, new Enums.DictionaryTables[] { Enums.DictionaryTables.CHR }, out string NotUsed);
+                    ResultValue = GetDictionaryAsString(currByteArray, new Enums.DictionaryTables[] { Enums.DictionaryTables.CHR }, out _);
                     break;
                 }
                 if (DictionaryInteractionType.Contains(Enums.DictionaryTables.CHR) && IsCHRValid(currByteArray))
@@ -444,10 +443,9 @@ public class MyDictionary
                     if (value.Contains("(") && value.Contains(")"))
                     {
                         // Uses the last parenthesised group as the control code text.
-                        int FirstParen = value.LastIndexOf('(');
-                        string cmd = value.Substring(FirstParen, value.LastIndexOf(')') - FirstParen + 1);
-                        // Algo: given a file line, if the string contains a '<' character, get the 
-                        // character values in the code and parse me the numbers.
+                        int OpenParen = value.LastIndexOf('(');
+                        string cmd = value.Substring(OpenParen, value.LastIndexOf(')') - OpenParen + 1);
+                        // A "<n>" on the line gives the number of argument bytes.
                         int CodeArguments;
                         if (item.Contains("<"))
                         {
@@ -498,7 +496,7 @@ public class MyDictionary
         sResult += "\n//Dictionary\n";
         foreach (var kv in DictSortByKey)
         {
-            sResult += MyMath.DecToHex(kv.Key, Prefix.X) + ": " + GetDictionaryAsString(DictSortByKey[kv.Key], new Enums.DictionaryTables[] { Enums.DictionaryTables.CHR }, out string NotUsed) + "\n";
+            sResult += MyMath.DecToHex(kv.Key, Prefix.X) + ": " + GetDictionaryAsString(DictSortByKey[kv.Key], new Enums.DictionaryTables[] { Enums.DictionaryTables.CHR }, out _) + "\n";
         }
 
         sResult += "\n//Control codes\n";
@@ -553,6 +551,6 @@ public class MyDictionary
     {
         string encoding = ProperEncoding(str);
         int SeparatorIndex = encoding.IndexOf(Constants.SEPARATOR);
-        return str.Substring(SeparatorIndex + Constants.SEPARATOR.Length).ToString();
+        return str.Substring(SeparatorIndex + Constants.SEPARATOR.Length);
     }
 }
