@@ -174,7 +174,7 @@ class WidthCalc
             int SpaceLength = CHRLengthlookup[Space];
 
             chara.GetCHRByteValue(" ", out byte[] hyphen);
-            int HyphenLength = (CHRLengthlookup[hyphen]);
+            int HyphenLength = CHRLengthlookup[hyphen];
 
 
             int OriginalPixelsPerLine = pixelsPerLine;
@@ -384,7 +384,7 @@ class WidthCalc
     /// LineWidth=, LineBreakSkip and LineWidthPortraitShowing. Control-code widths must already be
     /// measured.
     /// </summary>
-    public string MetalSladerTransAddLineBreaks(int EntryNumber, string DialogueEntry, int PixelsPerLine, MyDictionary chara, bool InGameAutotLineBreak = false)
+    public string MetalSladerTransAddLineBreaks(int EntryNumber, string DialogueEntry, int PixelsPerLine, MyDictionary chara, bool InGameAutoLineBreak = false)
     {
         string[] split = DialogueEntry.Split(new char[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
         DialogueEntry = Regex.Replace(DialogueEntry, @"\\.*?/", "");
@@ -417,7 +417,7 @@ class WidthCalc
         if (!LineBreakSkip)
         {
             string[] words;
-            if (InGameAutotLineBreak)
+            if (InGameAutoLineBreak)
             {
                 // "(End quote)" is not split out as its own token here. It stays inside the
                 // neighbouring word and is measured there.
@@ -516,7 +516,7 @@ class WidthCalc
             bool EndOfEntry = false;
             int RemainingLength = 0;
             Regex EndregexExclude;
-            if (InGameAutotLineBreak)
+            if (InGameAutoLineBreak)
             {
                 EndregexExclude = new Regex(@"(\((?!End quote).*?\))|({.*?})");
             }
@@ -538,7 +538,7 @@ class WidthCalc
                 string currWord = words[ptrWords];
 
                 //the game breaks the line by itself, so leading spaces and newlines are dropped
-                if (InGameAutotLineBreak && CurrentLength == 0 && ptrWords != 0 && (currWord == " " || currWord == Constants.NEWLINE))
+                if (InGameAutoLineBreak && CurrentLength == 0 && ptrWords != 0 && (currWord == " " || currWord == Constants.NEWLINE))
                 {
                     continue;
                 }
@@ -578,7 +578,7 @@ class WidthCalc
                     }
                 }
 
-                if (InGameAutotLineBreak)
+                if (InGameAutoLineBreak)
                 {
                     // A token holding an end quote narrows the line at once. Otherwise the code
                     // looks ahead past codes for one, stopping at a colon token or newline.
@@ -745,7 +745,7 @@ class WidthCalc
 
                 // Exact fill: the game wraps by itself. The negative length returns to 0 once this
                 // token is appended below.
-                if (InGameAutotLineBreak && CurrentLength + ValuesLength[ptrWords] == PixelsPerLine)
+                if (InGameAutoLineBreak && CurrentLength + ValuesLength[ptrWords] == PixelsPerLine)
                 {
                     CurrentLength = -ValuesLength[ptrWords];
                 }
@@ -836,6 +836,6 @@ class WidthCalc
     int ParseLengthFileLine(string str)
     {
         int indexOfSeparator = str.IndexOf(Constants.SEPARATOR);
-        return int.Parse(str.Substring(indexOfSeparator + Constants.SEPARATOR.Length).ToString());
+        return int.Parse(str.Substring(indexOfSeparator + Constants.SEPARATOR.Length));
     }
 }
