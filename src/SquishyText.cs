@@ -54,21 +54,21 @@ public class SquishyText
         {
             // The capturing groups keep parenthesised codes, bracketed bytes and brace groups as
             // separate pieces, which are then left unchanged in plain mode.
-            foreach (string s1 in Regex.Split(DialogueEntry, @"(\(.*?\))|(\[.*?\])|({.*?})").Where(s => s != String.Empty).ToArray())
+            foreach (string piece in Regex.Split(DialogueEntry, @"(\(.*?\))|(\[.*?\])|({.*?})").Where(s => s != String.Empty).ToArray())
             {
-                string tempResult = s1;
+                string tempResult = piece;
                 // In regex mode the rules also run on those code pieces.
-                if (UseRegex || !Regex.IsMatch(s1, @"(\(.*?\))|(\[.*?\])|({.*?})"))
+                if (UseRegex || !Regex.IsMatch(piece, @"(\(.*?\))|(\[.*?\])|({.*?})"))
                 {
-                    foreach (SquishyTextEntry sqtt in l_SquishyText)
+                    foreach (SquishyTextEntry entry in l_SquishyText)
                     {
                         if (UseRegex)
                         {
-                            tempResult = Regex.Replace(tempResult, sqtt.Find, sqtt.Replace);
+                            tempResult = Regex.Replace(tempResult, entry.Find, entry.Replace);
                         }
                         else
                         {
-                            tempResult = tempResult.Replace(sqtt.Find, sqtt.Replace);
+                            tempResult = tempResult.Replace(entry.Find, entry.Replace);
                         }
                     }
                 }
