@@ -77,7 +77,7 @@ public class MainManager
 
             var chr = Setting.settings.Pointers.Write[indIt.Key].RenderFormat.CHRFile;
             var dictionary = Setting.settings.Pointers.Write[indIt.Key].RenderFormat.DictionaryFile;
-            var pixelUnit = Setting.settings.Pointers.Write[indIt.Key].RenderFormat.PixelsPerLine;
+            var pixelsPerLine = Setting.settings.Pointers.Write[indIt.Key].RenderFormat.PixelsPerLine;
             bool isDictionary = Setting.settings.Pointers.Write[indIt.Key].RenderFormat.IsDictionary;
             if (!string.IsNullOrEmpty(chr))
             {
@@ -140,16 +140,16 @@ public class MainManager
                                 case Enums.AutoLineBreak.None:
                                     break;
                                 case Enums.AutoLineBreak.MetalSladerGlory:
-                                    textToEncode = widthCalc.MetalSladerTransAddLineBreaks(entry.Key, textToEncode, pixelUnit, textParsingManager.Chara, false);
+                                    textToEncode = widthCalc.MetalSladerTransAddLineBreaks(entry.Key, textToEncode, pixelsPerLine, textParsingManager.Chara, false);
                                     break;
                                 case Enums.AutoLineBreak.TokimekiMiho:
-                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelUnit, textParsingManager.Chara, true, true);
+                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelsPerLine, textParsingManager.Chara, true, true);
                                     break;
                                 case Enums.AutoLineBreak.TokimekiMihoMessage:
-                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelUnit, textParsingManager.Chara, false, false);
+                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelsPerLine, textParsingManager.Chara, false, false);
                                     break;
                                 case Enums.AutoLineBreak.MoonPrincess:
-                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelUnit, textParsingManager.Chara, true, false);
+                                    textToEncode = widthCalc.TokimekiMihoTransAddLineBreaks(entry.Key, textToEncode, pixelsPerLine, textParsingManager.Chara, true, false);
                                     break;
                                 default:
                                     throw new Exception($"Auto line break. Invalid id: {Setting.settings.Pointers.Write[indIt.Key].RenderFormat.AutoLineBreak}");
@@ -842,15 +842,14 @@ public class MainManager
                             break;
                         case Enums.PointerType.Custom:
                             string[] format = v.Value.PointerFormat[0].CustomPointerFormat;
-                            int formatLength = v.Value.PointerFormat[0].PointerLength;
                             if (format == null)
                             {
                                 throw new Exception("customPointerFormat is null");
                             }
 
-                            if (format.Length != formatLength)
+                            if (format.Length != pointerLength)
                             {
-                                throw new Exception($"customPointerFormat.Length and pointerLength must be the same: {format.Length} != {formatLength}");
+                                throw new Exception($"customPointerFormat.Length and pointerLength must be the same: {format.Length} != {pointerLength}");
                             }
                             pointerManager.GetAddressCustomFormat(pointerBytes, format, out masterPointerAddresses);
                             break;
