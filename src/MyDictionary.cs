@@ -374,7 +374,7 @@ public class MyDictionary
                         continue;
                     }
                     byte[] key = GetHexValueFromFileLine(item);
-                    string value = GetstringFromFileLine(item);
+                    string value = GetStringFromFileLine(item);
                     if (value != String.Empty)
                     {
                         if (!CHRByKey.ContainsKey(key))
@@ -438,7 +438,7 @@ public class MyDictionary
                     {
                         throw new Exception("Duplicate key found: " + item);
                     }
-                    string value = GetstringFromFileLine(item);
+                    string value = GetStringFromFileLine(item);
                     byte[] key = GetHexValueFromFileLine(item);
                     if (value.Contains("(") && value.Contains(")"))
                     {
@@ -547,7 +547,7 @@ public class MyDictionary
         string hexstr = str.Substring(0, SeparatorIndex);
         return MyMath.HexToBytes(hexstr);
     }
-    private static string GetstringFromFileLine(string str)
+    private static string GetStringFromFileLine(string str)
     {
         string encoding = ProperEncoding(str);
         int SeparatorIndex = encoding.IndexOf(Constants.SEPARATOR);
