@@ -432,7 +432,7 @@ public class MyDictionary
             string[] lines = s.ReadToEnd().Split(Constants.txt_newline.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             foreach (var item in lines)
             {
-                if (item.Contains('='))
+                if (item.Contains(Constants.SEPARATOR))
                 {
                     if (dictUnsortByKey.ContainsKey(GetHexValueFromFileLine(item)))
                     {

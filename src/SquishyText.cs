@@ -32,13 +32,13 @@ public class SquishyText
         using (StreamReader sr = new StreamReader(FileName))
         {
             string line = "";
-            while (!sr.EndOfStream && (line = sr.ReadLine()).Contains("="))
+            while (!sr.EndOfStream && (line = sr.ReadLine()).Contains(Constants.SEPARATOR))
             {
                 if (!line.StartsWith("//"))
                 {
                     // Only the text before the second "=" is kept, so a replacement cannot contain
                     // "=".
-                    string[] split = line.Split('=');
+                    string[] split = line.Split(Constants.SEPARATOR);
                     l_SquishyText.Add(new SquishyTextEntry(split[0], split[1]));
                 }
             }
